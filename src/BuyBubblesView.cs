@@ -1,0 +1,67 @@
+using UnityEngine;
+
+using Larva;
+
+namespace DragonPop {
+  public class BuyBubblesView : ModalView {
+
+    public class Settings {
+      public int gems;
+      public int bubbles;
+      public int cost;
+    }
+
+    // serialized
+    public UIButton okButton;
+    public UIButton cancelButton;
+    public UILabel gemsLabel;
+    public UILabel bubblesLabel;
+    public UILabel costLabel;
+
+    [Inject]
+    public Settings Defaults {
+      get;
+      set;
+    }
+
+    public override void Setup() {
+      base.Setup();
+
+      if (Defaults != null) {
+        if (gemsLabel != null) {
+          gemsLabel.text = Defaults.gems.ToString();
+        }
+
+        if (bubblesLabel != null) {
+          bubblesLabel.text = Defaults.bubbles.ToString();
+        }
+
+        if (costLabel != null) {
+          costLabel.text = Defaults.cost.ToString();
+        }
+      }
+
+      if (okButton != null) {
+        okButton.onClick.Add(new EventDelegate(OnOkClicked));
+      }
+
+      if (cancelButton != null) {
+        cancelButton.onClick.Add(new EventDelegate(OnCancelClicked));
+      }
+    }
+
+    private void OnOkClicked() {
+      result = ModalResult.Ok;
+
+      Close();
+    }
+
+    private void OnCancelClicked() {
+      result = ModalResult.Cancel;
+
+      Close();
+    }
+
+  }
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+using Larva;
+
+namespace DragonPop {
+  public class View : MessageContext {
+  }
+
+}
