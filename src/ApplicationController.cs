@@ -1,10 +1,9 @@
 using UnityEngine;
 
-using Messages = DragonPop.Messages;
 
 namespace DragonPop
 {
-    public class ApplicationController : Messages.MessageBehaviour
+    public class ApplicationController : MessageBehaviour
     {
         public enum State
         {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Larva;
-using Messages = DragonPop.Messages;
 
 namespace DragonPop
 {
@@ -8,7 +7,7 @@ namespace DragonPop
     /// Owns the saved music and sound volumes and puts them into MasterAudio's static volume
     /// controls.
     /// </summary>
-    public class AudioController : Messages.MessageBehaviour
+    public class AudioController : MessageBehaviour
     {
         public class Settings
         {

@@ -1,13 +1,12 @@
 using UnityEngine;
 using Larva;
-using Messages = DragonPop.Messages;
 
 namespace DragonPop
 {
     /// <summary>
     /// Creates bubbles and previews from the prefabs in the BubbleData named by the settings.
     /// </summary>
-    public class BubbleController : Messages.MessageBehaviour
+    public class BubbleController : MessageBehaviour
     {
         public class Settings
         {

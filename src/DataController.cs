@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Larva;
-using Messages = DragonPop.Messages;
 
 namespace DragonPop
 {
@@ -9,7 +8,7 @@ namespace DragonPop
     /// Holds a copy of every dataset item under its name, so changes at run time never touch the
     /// source assets.
     /// </summary>
-    public class DataController : Messages.MessageBehaviour
+    public class DataController : MessageBehaviour
     {
         public class Settings
         {

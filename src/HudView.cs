@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 using Larva;
+using Messages;
 
 namespace DragonPop {
 
@@ -86,7 +87,7 @@ namespace DragonPop {
 
     [Message]
     public void OnApplicationChanged(ApplicationChangedMessage message) {
-      if (message.state == ApplicationState.Paused && ModalsCount <= 0) {
+      if (message.state == ApplicationController.State.Suspend && ModalsCount <= 0) {
         OnPauseClicked();
       }
     }

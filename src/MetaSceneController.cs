@@ -34,7 +34,7 @@ namespace DragonPop
             transitions = GameObject.Find(transitionsName);
         }
 
-        public void TransitionToMetaScene(MetaSceneData metascene, object setting)
+        public void TransitionToMetaScene(MetaSceneData metascene, object setting = null)
         {
             if(Coroutines != null)
             {

@@ -8,8 +8,6 @@ using Larva;
 using DragonPop.Input;
 using DragonPop.Purchases;
 using DragonPop.Analytics;
-using DragonPop.Messages;
-using Messages = DragonPop.Messages;
 
 namespace DragonPop
 {
@@ -89,7 +87,7 @@ namespace DragonPop
             // Multi-touch is turned off so that a second finger cannot start another input at the
             // same time as the first.
             Application.targetFrameRate = 60;
-            Input.multiTouchEnabled = false;
+            UnityEngine.Input.multiTouchEnabled = false;
         }
 
         /// <summary>

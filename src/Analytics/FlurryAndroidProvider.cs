@@ -11,9 +11,11 @@ public class FlurryAndroidProvider : IAnalyticsProvider {
   }
 
   public void SendEvent(string name) {
+    FlurryAndroid.logEvent(name);
   }
 
   public void SendEvent(string name, Dictionary<string, string> attributes) {
+    FlurryAndroid.logEvent(name, attributes);
   }
 
 }

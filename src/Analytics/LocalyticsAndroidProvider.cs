@@ -7,7 +7,7 @@ public class LocalyticsAndroidProvider : IAnalyticsProvider {
   /// <summary>
   /// With null dimensions, the session starts through the overload without custom dimensions.
   /// </summary>
-  public LocalyticsAndroidProvider(string apiKey, List<string> customDimensions) {
+  public LocalyticsAndroidProvider(string apiKey, List<string> customDimensions = null) {
     if (customDimensions != null) {
       LocalyticsAndroid.startSession(apiKey, customDimensions.ToArray());
     }

@@ -1,0 +1,13 @@
+namespace DragonPop
+{
+    public enum BubbleColor
+    {
+        Red,
+        Green,
+        Blue,
+        Yellow,
+        Orange,
+        Purple,
+        Grey
+    }
+}

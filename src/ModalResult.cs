@@ -1,0 +1,9 @@
+namespace DragonPop
+{
+    public enum ModalResult
+    {
+        Unknown,
+        Ok,
+        Cancel
+    }
+}
