@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 
 using UnityEngine;
 using Larva;
+using Messages;
 using DragonPop.Input;
 using DragonPop.Purchases;
 using DragonPop.Analytics;

@@ -29,10 +29,9 @@ namespace Larva
                 return;
             }
 
-            var components = new List<Component>();
+            var owned = new HashSet<Component>(ReferenceEqualityComparer.Instance);
 
-            Collect(go, components);
-            foreach (var component in components)
+            foreach (var component in Claim(go, owned))
             {
                 var context = component as Context;
                 if (context != null)
@@ -41,8 +40,7 @@ namespace Larva
                 }
             }
 
-            Collect(go, components);
-            foreach (var component in components)
+            foreach (var component in Claim(go, owned))
             {
                 if (component != null)
                 {
@@ -50,8 +48,7 @@ namespace Larva
                 }
             }
 
-            Collect(go, components);
-            foreach (var component in components)
+            foreach (var component in Claim(go, owned))
             {
                 if (component is Context)
                 {
@@ -63,8 +60,7 @@ namespace Larva
                 }
             }
 
-            Collect(go, components);
-            foreach (var component in components)
+            foreach (var component in Claim(go, owned))
             {
                 var context = component as Context;
                 if (context != null)
@@ -75,18 +71,25 @@ namespace Larva
         }
 
         /// <summary>
-        /// Appends, top-down, the components under go that are not started yet, and marks them.
+        /// The components of this start, top-down: those it claimed before and those under go
+        /// that nothing has started yet, which it claims now.
         /// </summary>
-        static void Collect(GameObject go, List<Component> components)
+        static List<Component> Claim(GameObject go, HashSet<Component> owned)
         {
+            var components = new List<Component>();
             foreach (var component in go.GetComponentsInChildren<Component>())
             {
                 if (!IsStarted(component))
                 {
                     started.Add(component, null);
+                    owned.Add(component);
+                }
+                if (owned.Contains(component))
+                {
                     components.Add(component);
                 }
             }
+            return components;
         }
 
         /// <summary>
