@@ -9,11 +9,7 @@ namespace UnityEngine
     {
         public static float Abs(float value) => Math.Abs(value);
 
-        public static int Abs(int value) => Math.Abs(value);
-
         public static float Clamp(float value, float min, float max) => value < min ? min : (value > max ? max : value);
-
-        public static int Clamp(int value, int min, int max) => value < min ? min : (value > max ? max : value);
 
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 
@@ -55,15 +51,11 @@ namespace UnityEngine
         }
 
         public static Vector2 zero => new Vector2(0f, 0f);
-        public static Vector2 one => new Vector2(1f, 1f);
-        public static Vector2 up => new Vector2(0f, 1f);
 
         public float magnitude => Mathf.Sqrt(x * x + y * y);
 
         // A zero vector stays zero.
         public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
-
-        public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
@@ -114,8 +106,6 @@ namespace UnityEngine
 
         // A zero vector stays zero.
         public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
-
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
@@ -170,8 +160,6 @@ namespace UnityEngine
 
         public static Color red => new Color(1f, 0f, 0f);
         public static Color white => new Color(1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
@@ -190,26 +178,12 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        public float xMin => x;
-        public float yMin => y;
-        public float xMax => x + width;
-        public float yMax => y + height;
-        public Vector2 center => new Vector2(x + width * 0.5f, y + height * 0.5f);
-
-        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
     }
 
     public struct Bounds
     {
         public Vector3 center;
         public Vector3 size;
-
-        public Bounds(Vector3 center, Vector3 size)
-        {
-            this.center = center;
-            this.size = size;
-        }
     }
 
     public struct LayerMask

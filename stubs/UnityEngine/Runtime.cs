@@ -105,8 +105,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine("[log] " + message);
 
-        public static void LogWarning(object message) => Console.WriteLine("[warning] " + message);
-
         public static void LogError(object message) => Console.WriteLine("[error] " + message);
     }
 
@@ -115,19 +113,14 @@ namespace UnityEngine
     {
         public string state = "";
 
-        readonly Dictionary<string, int> integers = new Dictionary<string, int>();
-
-        // Does not change the state.
+        // Neither changes the state.
         public void SetTrigger(string name)
         {
         }
 
         public void SetInteger(string name, int value)
         {
-            integers[name] = value;
         }
-
-        public int GetInteger(string name) => integers.TryGetValue(name, out int value) ? value : 0;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = state };
     }
