@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using UnityEngine;
 using Larva;
 using DragonPop;
@@ -258,7 +260,7 @@ namespace Play
         {
             var asset = ScriptableObject.CreateInstance<T>();
             asset.name = name;
-            asset.guid = Guid.NewGuid().ToString();
+            asset.guid = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(name))).ToString();
             data.items.Add(asset);
             return asset;
         }

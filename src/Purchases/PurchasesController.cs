@@ -221,7 +221,10 @@ public class PurchasesController : MessageBehaviour
 
         // Lives are refilled before gems are deducted. With CanBuyRefill checked, the balance
         // cannot drop below zero.
-        LivesController.RefillLives();
+        if (!LivesController.RefillLives())
+        {
+            return;
+        }
 
         userdata.gems -= refillCost;
 

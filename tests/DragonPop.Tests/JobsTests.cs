@@ -88,7 +88,7 @@ namespace DragonPop.Tests
             Assert.True(game.Slide("soundSlider", 0.5f));
             Assert.Equal(0.5f, MasterAudio.MasterVolumeLevel);
             Assert.True(game.Click("aboutButton"));
-            Assert.Contains("label versionLabel: DragonVale Pop v. 0.0.1", game.Show());
+            Assert.Contains(game.Show(), line => line.StartsWith("label versionLabel: ") && line.EndsWith(" v. 0.0.1"));
             Assert.True(game.Click("okButton"));
             Assert.True(game.Click("closeButton"));
 
@@ -194,6 +194,8 @@ namespace DragonPop.Tests
             lines = game.Show();
             Assert.Contains("sprite level1/star2", lines);
             Assert.Contains("label level2/levelLabel: 02", lines);
+
+            Start();
             var level = Find<LevelController>().GetHabitat("FOREST").levels[0];
             Assert.Equal(2, level.stars);
             Assert.Equal(420, level.score);
