@@ -286,6 +286,7 @@ namespace Play
             var go = Child(null, typeof(T).Name, typeof(UIPanel));
             go.GetComponent<UIPanel>().alpha = 0f;
             var view = (T)Widgets(go, typeof(T));
+            view.animateIn = go.AddComponent<Tweens>();
             if (fill != null)
             {
                 fill(view);
