@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: Application, Resources, Time, Input, Debug, and the small
 // components Animator, Renderer, SpriteRenderer and AudioListener.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
