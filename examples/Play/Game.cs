@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -136,8 +137,8 @@ namespace Play
         }
 
         /// <summary>
-        /// What the screen would show: the active labels and buttons, and in a level each bubble
-        /// with its colour and screen point, and the preview colours.
+        /// What the screen would show: the active labels, sprites, buttons, slider values and scrolled
+        /// panels, and in a level each bubble with its colour and screen point, and the preview colours.
         /// </summary>
         public List<string> Show()
         {
@@ -153,6 +154,14 @@ namespace Play
             foreach (var button in UnityEngine.Object.FindObjectsOfType<UIButton>().OrderBy(b => b.GetInstanceID()))
             {
                 lines.Add(string.Format("button {0}", button.name));
+            }
+            foreach (var slider in UnityEngine.Object.FindObjectsOfType<UISlider>().OrderBy(s => s.GetInstanceID()))
+            {
+                lines.Add(string.Format(CultureInfo.InvariantCulture, "slider {0}: {1}", slider.name, slider.value));
+            }
+            foreach (var panel in UnityEngine.Object.FindObjectsOfType<UIPanel>().Where(p => p.clipOffset != Vector2.zero).OrderBy(p => p.GetInstanceID()))
+            {
+                lines.Add(string.Format("panel {0}: {1:0},{2:0}", Path(panel.transform), panel.clipOffset.x, panel.clipOffset.y));
             }
 
             var level = UnityEngine.Object.FindObjectsOfType<Level>().FirstOrDefault();
@@ -191,7 +200,11 @@ namespace Play
             bubbleData.bubbles.AddRange(bubbles.Values);
 
             overlay = Asset(Child(null, "overlay", typeof(UIPanel), typeof(ModalView))).transform;
-            var aboutView = Modal<AboutView>(null);
+            // The credits list is taller than its panel, so that it scrolls.
+            var aboutView = Modal<AboutView>(view => {
+                view.scrollView.bounds.size = new Vector3(0f, 1000f, 0f);
+                view.panel.height = 400f;
+            });
             optionsView = Modal<OptionsView>(view => view.aboutView = aboutView);
 
             var habitat = Data<HabitatData>("habitat");
