@@ -370,8 +370,10 @@ namespace Play
             gun.shotsRemainingPoint = Child(gun.gameObject, "shots").transform;
             gun.shotsRemainingPoint.localPosition = new Vector3(1.5f, -0.5f, 0f);
 
-            Box<Wall>(go, "leftWall", -5.2f, 0f, 0.4f, 20f);
-            Box<Wall>(go, "rightWall", 5.2f, 0f, 0.4f, 20f);
+            // The side walls bounce shots back, as the level scene's side walls do.
+            var bouncy = new PhysicsMaterial2D { bounciness = 1f };
+            Box<Wall>(go, "leftWall", -5.2f, 0f, 0.4f, 20f).sharedMaterial = bouncy;
+            Box<Wall>(go, "rightWall", 5.2f, 0f, 0.4f, 20f).sharedMaterial = bouncy;
             Box<Wall>(go, "topWall", 0f, 7.2f, 12f, 0.4f);
             Box<FloatingWall>(go, "floatingWall", 4.6f, 2f, 0.4f, 0.4f);
             Box<Floor>(go, "floor", 0f, -7.8f, 12f, 0.4f);
@@ -397,11 +399,13 @@ namespace Play
             return go.transform;
         }
 
-        static void Box<T>(GameObject parent, string name, float x, float y, float width, float height) where T : Component
+        static BoxCollider2D Box<T>(GameObject parent, string name, float x, float y, float width, float height) where T : Component
         {
             var go = Child(parent, name, typeof(BoxCollider2D), typeof(T));
             go.transform.position = new Vector3(x, y, 0f);
-            go.GetComponent<BoxCollider2D>().size = new Vector2(width, height);
+            var box = go.GetComponent<BoxCollider2D>();
+            box.size = new Vector2(width, height);
+            return box;
         }
 
         /// <summary>

@@ -1,5 +1,8 @@
-// Stand-in for the Unity engine: plain 2D physics (bodies move by their velocity; overlaps send
-// trigger and collision messages; no gravity, forces or joints), 2D queries and 3D box raycasts.
+// Stand-in for the Unity engine: plain 2D physics (gravity; rigid joints, so that a body linked by
+// a chain of joints to a kinematic body stays still and a linked group that none holds falls
+// together; bodies move by their velocity; overlaps send trigger and collision messages, and a new
+// contact stops a moving body or, where the pair has a bounciness, reflects it; no other forces),
+// 2D queries and 3D box raycasts.
 using System;
 using System.Collections.Generic;
 
@@ -14,10 +17,16 @@ namespace UnityEngine
         public bool simulated = true;
     }
 
+    public class PhysicsMaterial2D : Object
+    {
+        public float bounciness;
+    }
+
     // Belongs to the nearest Rigidbody2D at or above it in the hierarchy; none means static.
     public abstract class Collider2D : Behaviour
     {
         public bool isTrigger;
+        public PhysicsMaterial2D sharedMaterial;
 
         internal Rigidbody2D Body()
         {
@@ -68,7 +77,8 @@ namespace UnityEngine
         }
     }
 
-    // Data only: nothing is simulated.
+    // Holds its own object's body and connectedBody rigidly together: the game makes only
+    // frequency-0 joints, so distance and frequency are data only.
     public class SpringJoint2D : Component
     {
         public Rigidbody2D connectedBody;
@@ -137,11 +147,35 @@ namespace UnityEngine
             }
             Shape round = circle ? this : other;
             Shape box = circle ? other : this;
-            var nearest = new Vector2(
-                Mathf.Clamp(round.center.x, box.center.x - box.half.x, box.center.x + box.half.x),
-                Mathf.Clamp(round.center.y, box.center.y - box.half.y, box.center.y + box.half.y));
-            return (round.center - nearest).magnitude < round.radius;
+            return (round.center - box.Nearest(round.center)).magnitude < round.radius;
         }
+
+        // The box's point nearest to the given one.
+        Vector2 Nearest(Vector2 point)
+        {
+            return new Vector2(Mathf.Clamp(point.x, center.x - half.x, center.x + half.x), Mathf.Clamp(point.y, center.y - half.y, center.y + half.y));
+        }
+
+        // The unit normal of a contact with other, pointing from other toward this shape: between
+        // the centres of circles, from the box's nearest point to a circle's centre, else along the
+        // axis of least overlap.
+        public Vector2 Normal(Shape other)
+        {
+            Vector2 away = circle && !other.circle ? center - other.Nearest(center)
+                : !circle && other.circle ? Nearest(other.center) - other.center
+                : center - other.center;
+            if ((circle || other.circle) && away.magnitude > 1e-5f)
+            {
+                return away.normalized;
+            }
+            Vector2 apart = center - other.center;
+            Vector2 reach = Extents() + other.Extents();
+            return reach.x - Math.Abs(apart.x) < reach.y - Math.Abs(apart.y)
+                ? new Vector2(apart.x < 0f ? -1f : 1f, 0f)
+                : new Vector2(0f, apart.y < 0f ? -1f : 1f);
+        }
+
+        Vector2 Extents() => circle ? new Vector2(radius, radius) : half;
 
         public bool Contains(Vector2 point)
         {
@@ -153,6 +187,8 @@ namespace UnityEngine
 
     public static class Physics2D
     {
+        public static Vector2 gravity = new Vector2(0f, -9.81f);
+
         // Collider pairs (lower instance id first) that overlapped at the last step.
         static HashSet<(Collider2D, Collider2D)> contacts = new HashSet<(Collider2D, Collider2D)>();
 
@@ -212,15 +248,43 @@ namespace UnityEngine
             return result;
         }
 
-        // One step: bodies move by their velocity, then overlapping pairs of different bodies send
-        // their messages (layers are not filtered here).
+        // One step: the live simulated bodies, in groups linked by live joints, move (see Move),
+        // then overlapping pairs of different bodies send their messages (layers are not filtered
+        // here).
         internal static void Step(float deltaTime)
         {
-            foreach (Component component in Host.SceneComponents())
+            var links = new Dictionary<Rigidbody2D, List<Rigidbody2D>>();
+            List<Component> components = Host.SceneComponents();
+            foreach (Component component in components)
             {
-                if (component is Rigidbody2D body && Host.IsLive(body) && body.simulated && !body.isKinematic)
+                if (component is Rigidbody2D body && Host.IsLive(body) && body.simulated)
                 {
-                    body.transform.position += (Vector3)(body.velocity * deltaTime);
+                    links[body] = new List<Rigidbody2D>();
+                }
+            }
+            foreach (Component component in components)
+            {
+                if (component is SpringJoint2D joint && Host.IsLive(joint) && joint.connectedBody is not null && links.ContainsKey(joint.connectedBody))
+                {
+                    Rigidbody2D own = joint.go.GetComponent<Rigidbody2D>();
+                    if (own is not null && links.ContainsKey(own))
+                    {
+                        links[own].Add(joint.connectedBody);
+                        links[joint.connectedBody].Add(own);
+                    }
+                }
+            }
+            var grouped = new HashSet<Rigidbody2D>();
+            foreach (Rigidbody2D body in links.Keys)
+            {
+                if (grouped.Add(body))
+                {
+                    var group = new List<Rigidbody2D> { body };
+                    for (int i = 0; i < group.Count; i++)
+                    {
+                        group.AddRange(links[group[i]].FindAll(grouped.Add));
+                    }
+                    Move(group, deltaTime);
                 }
             }
 
@@ -254,8 +318,10 @@ namespace UnityEngine
                     }
                     else if (!known)
                     {
-                        Stop(a);
-                        Stop(b);
+                        float bounciness = Math.Max(Bounciness(first), Bounciness(second));
+                        Vector2 normal = shapes[i].Normal(shapes[j]);
+                        Bounce(a, normal, bounciness);
+                        Bounce(b, -normal, bounciness);
                         sends.Add(() => Collide(first, a, second, b));
                         sends.Add(() => Collide(second, b, first, a));
                     }
@@ -267,11 +333,43 @@ namespace UnityEngine
 
         static bool IsMoving(Rigidbody2D body) => body is not null && !body.isKinematic;
 
-        static void Stop(Rigidbody2D body)
+        // A group that a kinematic body holds stays still; any other gains gravity and moves, a
+        // linked one together, with the momentum of its members.
+        static void Move(List<Rigidbody2D> group, float deltaTime)
+        {
+            if (group.Exists(body => body.isKinematic))
+            {
+                group.FindAll(body => !body.isKinematic).ForEach(body => body.velocity = Vector2.zero);
+                return;
+            }
+            Vector2 momentum = Vector2.zero;
+            float mass = 0f;
+            foreach (Rigidbody2D body in group)
+            {
+                body.velocity += gravity * body.gravityScale * deltaTime;
+                momentum += body.velocity * body.mass;
+                mass += body.mass;
+            }
+            foreach (Rigidbody2D body in group)
+            {
+                if (group.Count > 1)
+                {
+                    body.velocity = momentum / mass;
+                }
+                body.transform.position += (Vector3)(body.velocity * deltaTime);
+            }
+        }
+
+        static float Bounciness(Collider2D collider) => collider.sharedMaterial is null ? 0f : collider.sharedMaterial.bounciness;
+
+        // A moving body reflects its velocity about the contact normal, scaled by the bounciness,
+        // or stops where there is none.
+        static void Bounce(Rigidbody2D body, Vector2 normal, float bounciness)
         {
             if (IsMoving(body))
             {
-                body.velocity = Vector2.zero;
+                float along = body.velocity.x * normal.x + body.velocity.y * normal.y;
+                body.velocity = bounciness > 0f ? (body.velocity - normal * (2f * along)) * bounciness : Vector2.zero;
             }
         }
 

@@ -385,6 +385,27 @@ namespace DragonPop.Tests
         }
 
         [Fact]
+        public void ABubbleThatLosesItsHoldFallsOntoTheFloorAndPopsThere()
+        {
+            var game = Start("level1");
+            var level = Find<Level>();
+
+            // A green hangs under the blues, and a blue beside it joins them.
+            var green = Place(level, BubbleColor.Green, 3.5f, 5.134f);
+            green.GetComponent<Rigidbody2D>().isKinematic = false;
+            Frames(30);
+            float hanging = green.transform.position.y;
+            Frames(30);
+            Assert.Equal(hanging, green.transform.position.y);
+            Place(level, BubbleColor.Blue, 4.5f, 5.134f);
+
+            // The blues pop; the green, held by nothing, falls and pops on the floor, with shots left.
+            RunUntil(game, () => green.IsPopping);
+            Assert.True(green.transform.position.y < -7f);
+            Assert.NotEmpty(level.PreviewController.Previews);
+        }
+
+        [Fact]
         public void PreviewsFollowTheShuffledShotsAndBoughtBubblesFavourPinnedColours()
         {
             Start("level1");
