@@ -26,7 +26,6 @@ namespace Play
         DataSet data = ScriptableObject.CreateInstance<DataSet>();
         Dictionary<BubbleColor, GameObject> bubbles = new Dictionary<BubbleColor, GameObject>();
         Transform overlay;
-        GameObject optionsView;
 
         /// <summary>
         /// Starts from an empty world with the saved data in dataPath; scene, when given, is loaded
@@ -82,7 +81,7 @@ namespace Play
         /// </summary>
         public bool Click(string name)
         {
-            var button = UnityEngine.Object.FindObjectsOfType<UIButton>().Where(b => b.name == name).OrderBy(b => b.GetInstanceID()).LastOrDefault();
+            var button = Newest<UIButton>(name);
             if (button == null)
             {
                 return false;
@@ -95,7 +94,7 @@ namespace Play
 
         public bool Slide(string name, float value)
         {
-            var slider = UnityEngine.Object.FindObjectsOfType<UISlider>().Where(s => s.name == name).OrderBy(s => s.GetInstanceID()).LastOrDefault();
+            var slider = Newest<UISlider>(name);
             if (slider == null)
             {
                 return false;
@@ -104,6 +103,14 @@ namespace Play
             slider.value = value;
             Run(FrameTime);
             return true;
+        }
+
+        /// <summary>
+        /// The newest active component of that type on an object of that name.
+        /// </summary>
+        static T Newest<T>(string name) where T : Component
+        {
+            return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.name == name).OrderBy(c => c.GetInstanceID()).LastOrDefault();
         }
 
         /// <summary>
@@ -205,7 +212,7 @@ namespace Play
                 view.scrollView.bounds.size = new Vector3(0f, 1000f, 0f);
                 view.panel.height = 400f;
             });
-            optionsView = Modal<OptionsView>(view => view.aboutView = aboutView);
+            var optionsView = Modal<OptionsView>(view => view.aboutView = aboutView);
 
             var habitat = Data<HabitatData>("habitat");
             habitat.habitatName = "FOREST";

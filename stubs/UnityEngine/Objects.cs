@@ -123,8 +123,6 @@ namespace UnityEngine
 
         public Renderer renderer => GetComponent<Renderer>();
 
-        public bool activeSelf => active;
-
         public bool activeInHierarchy => active && (transform.parentTransform is null || transform.parentTransform.go.activeInHierarchy);
 
         // Becoming active in the hierarchy wakes the components that had no Awake yet.
@@ -313,19 +311,11 @@ namespace UnityEngine
 
         public Rigidbody2D rigidbody2D => go.GetComponent<Rigidbody2D>();
 
-        public Renderer renderer => go.GetComponent<Renderer>();
-
         public T GetComponent<T>() => go.GetComponent<T>();
-
-        public Component GetComponent(Type type) => go.GetComponent(type);
 
         public T[] GetComponents<T>() => go.GetComponents<T>();
 
-        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
-
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Behaviour : Component

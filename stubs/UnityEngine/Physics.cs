@@ -201,7 +201,7 @@ namespace UnityEngine
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
         {
             var probe = new Shape { circle = true, center = point, radius = radius };
-            return Colliders(layerMask).FindAll(collider => probe.Overlaps(collider.WorldShape())).ToArray();
+            return Colliders(Host.SceneComponents(), layerMask).FindAll(collider => probe.Overlaps(collider.WorldShape())).ToArray();
         }
 
         // The ray runs along z: the first collider whose shape holds the ray's (x, y), the nearest
@@ -212,7 +212,7 @@ namespace UnityEngine
             Collider2D first = null;
             Collider2D nearest = null;
             float nearestDistance = float.PositiveInfinity;
-            foreach (Collider2D collider in Colliders(layerMask))
+            foreach (Collider2D collider in Colliders(Host.SceneComponents(), layerMask))
             {
                 if (collider.WorldShape().Contains(point))
                 {
@@ -229,12 +229,12 @@ namespace UnityEngine
             return hit is null ? new RaycastHit2D() : new RaycastHit2D { collider = hit, point = point };
         }
 
-        // Enabled live colliders on active scene objects in the mask's layers, whose body (if any)
+        // The enabled live colliders among the components in the mask's layers, whose body (if any)
         // is live and simulated.
-        static List<Collider2D> Colliders(int layerMask)
+        static List<Collider2D> Colliders(List<Component> components, int layerMask)
         {
             var result = new List<Collider2D>();
-            foreach (Component component in Host.SceneComponents())
+            foreach (Component component in components)
             {
                 if (component is Collider2D collider && collider.enabled && Host.IsLive(collider) && ((1 << collider.go.layer) & layerMask) != 0)
                 {
@@ -288,7 +288,7 @@ namespace UnityEngine
                 }
             }
 
-            List<Collider2D> colliders = Colliders(-1);
+            List<Collider2D> colliders = Colliders(components, -1);
             List<Rigidbody2D> bodies = colliders.ConvertAll(collider => collider.Body());
             List<Shape> shapes = colliders.ConvertAll(collider => collider.WorldShape());
             var touching = new HashSet<(Collider2D, Collider2D)>();
