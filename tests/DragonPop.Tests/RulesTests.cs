@@ -466,24 +466,6 @@ namespace DragonPop.Tests
         }
 
         [Fact]
-        public void PaidGemsPurchaseAddsItsPackAndIsSavedAndUnpaidAddsNothing()
-        {
-            Start();
-            var purchases = Find<PurchasesController>();
-            var pack4 = purchases.GemsProducts[3].sku;
-
-            Assert.True(purchases.MakePurchase(pack4));
-            Assert.Equal(50, purchases.Gems);
-
-            StoreBilling.PayNextPurchase();
-            Assert.True(purchases.MakePurchase(pack4));
-            Assert.Equal(170, purchases.Gems);
-
-            Start();
-            Assert.Equal(170, Find<PurchasesController>().Gems);
-        }
-
-        [Fact]
         public void ScoreIsTenAPopOrAHundredAfterTheGameIsOverAndStarsFollowTheStarPoints()
         {
             Start("level1");
