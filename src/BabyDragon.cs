@@ -70,8 +70,8 @@ public class BabyDragon : Character {
     while (true) {
       yield return new WaitForTime(UnityEngine.Random.Range(fidgetDelay.x, fidgetDelay.y));
 
-      // The integer Range excludes its max, so the default numFidgets of 2 always picks fidget 1.
-      var fidget = UnityEngine.Random.Range(1, numFidgets);
+      // Fidgets are numbered 1 to numFidgets; the integer Range excludes its max.
+      var fidget = UnityEngine.Random.Range(1, numFidgets + 1);
       SetInteger(fidgetParameter, fidget);
       yield return Actions.WaitForStateExit(gameObject, idleState);
       // Resetting to 0 after leaving idle keeps the fidget from repeating on the next return to

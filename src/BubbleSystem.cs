@@ -819,8 +819,9 @@ namespace DragonPop
 
 			arePaused = PauseController != null && PauseController.Paused;
 			// When the pause state flips, the whole step is skipped and only the rigidbodies are
-			// toggled. Pending collisions are then left in the set until the next normal step.
-			if (wasPaused == arePaused)
+			// toggled; while paused, nothing runs. Pending collisions are then left in the set until
+			// the next normal step.
+			if (!wasPaused && !arePaused)
 			{
 				PrepareCollisions();
 				HandleWalls();
@@ -829,7 +830,7 @@ namespace DragonPop
 				DispatchTasks();
 				Cleanup();
 			}
-			else
+			else if (wasPaused != arePaused)
 			{
 				HandlePausing();
 			}
@@ -989,6 +990,10 @@ namespace DragonPop
 			{
 				Bubble bubble = collision.bubble;
 				Bubble other = collision.other;
+				if (bubble == null || other == null)
+				{
+					continue;
+				}
 				Group bubbleGroup = bubble.Metadata.oldColorGroup;
 				Group otherGroup = other.Metadata.oldColorGroup;
 

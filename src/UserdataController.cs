@@ -113,8 +113,20 @@ public class UserdataController : MessageBehaviour
         }
         catch (Exception exception)
         {
-            // Any failure is only logged, and the player continues with default data.
+            // Any failure is logged, and the player continues with default data. A file that is
+            // there but can't be used is kept beside it, so the save below doesn't destroy it.
             Debug.Log(exception.Message);
+            if (File.Exists(UserdataPath))
+            {
+                try
+                {
+                    File.Copy(UserdataPath, UserdataPath + ".unreadable", true);
+                }
+                catch (Exception copyException)
+                {
+                    Debug.Log(copyException.Message);
+                }
+            }
         }
 
         if (userdata == null)

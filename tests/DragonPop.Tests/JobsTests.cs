@@ -254,6 +254,20 @@ namespace DragonPop.Tests
             game.Quit();
             Start();
             Assert.Equal(3, Find<LivesController>().Lives);
+
+            // A group that starts popping as the game pauses waits for the close.
+            game = StartLevel(Start());
+            var lines = game.Show();
+            var target = Bubbles(lines).First(bubble => bubble.color == Previews(lines)[0]);
+            UnityEngine.Host.SetMouse(new UnityEngine.Vector3(target.x, target.y, 0f), true);
+            UnityEngine.Host.Frame(Game.FrameTime);
+            UnityEngine.Host.SetMouse(new UnityEngine.Vector3(target.x, target.y, 0f), false);
+            RunUntil(game, () => UnityEngine.Object.FindObjectsOfType<Bubble>().Any(bubble => bubble.IsShot));
+            RunUntil(game, () => !UnityEngine.Object.FindObjectsOfType<Bubble>().Any(bubble => bubble.IsShot));
+            Assert.True(game.Click("pauseButton"));
+            Assert.Equal(10, Bubbles(game.Show()).Count);
+            Assert.True(game.Click("closeButton"));
+            Assert.Equal(6, Bubbles(game.Show()).Count);
         }
 
         [Fact]
@@ -316,6 +330,7 @@ namespace DragonPop.Tests
             Start();
             Assert.Contains("[log] Unable to decrypt userdata!", Output);
             Assert.Equal(50, Find<Purchases.PurchasesController>().Gems);
+            Assert.Equal(saved, File.ReadAllBytes(path + ".unreadable"));
         }
 
         [Fact]
