@@ -259,19 +259,19 @@ namespace DragonPop
 				Func<Bubble, Bubble, bool> traversable = (Bubble a, Bubble b) => true;
 				Func<Bubble, Bubble, bool> traversableForColor = (Bubble a, Bubble b) => BubbleSystem.AreConnectable(a, b);
 				int count = 0;
-				int colorIndex = 0;
+				int groupStart = 0;
 				int size = metadatas.Count;
 				// Each pass starts a new group at the first bubble not yet claimed. The earlier
-				// passes leave that bubble at index colorIndex.
-				while (colorIndex < size)
+				// passes leave that bubble at index groupStart.
+				while (groupStart < size)
 				{
 					Group group = groupPool.Allocate();
-					count = ReorderWhileTraversable(colorIndex, traversable, group, setGroup);
-					group.Setup(metadatas, colorIndex, count);
+					count = ReorderWhileTraversable(groupStart, traversable, group, setGroup);
+					group.Setup(metadatas, groupStart, count);
 					regular.Add(group);
 
 					int colorCount = 0;
-					for (int i = colorIndex, end = colorIndex + count; i < end; )
+					for (int i = groupStart, end = groupStart + count; i < end; )
 					{
 						Group colorGroup = groupPool.Allocate();
 						colorCount = ReorderWhileTraversable(i, traversableForColor, colorGroup, setColorGroup);
@@ -281,7 +281,7 @@ namespace DragonPop
 						i += colorCount;
 					}
 
-					colorIndex += count;
+					groupStart += count;
 				}
 			}
 

@@ -89,7 +89,7 @@ namespace DragonPop
 
             while (!done)
             {
-                if (!Waiting())
+                if (!DoneWaiting())
                 {
                     return;
                 }
@@ -125,7 +125,7 @@ namespace DragonPop
         /// <summary>
         /// Steps what the routine waits on; true once that is over.
         /// </summary>
-        bool Waiting()
+        bool DoneWaiting()
         {
             var routine = waiting as IRoutine;
             if (routine != null)

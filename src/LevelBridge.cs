@@ -72,9 +72,9 @@ namespace DragonPop
             Bind(inputSettings);
 
             // By default, we setup the input handlers to be on top of UI elements.
-            var uiCamera = GetComponentsInChildren<UICamera>();
+            var uiCameras = GetComponentsInChildren<UICamera>();
             // Only the first UICamera is used, and with none the views handler gets a null camera.
-            var viewsCamera = uiCamera.Length > 0 ? uiCamera[0].gameObject.GetComponent<Camera>() : null;
+            var viewsCamera = uiCameras.Length > 0 ? uiCameras[0].gameObject.GetComponent<Camera>() : null;
             // World touches use the level's camera, or null when no level is present.
             var worldCamera = level == null ? null : level.gameObject.GetComponentInChildren<Camera>();
 

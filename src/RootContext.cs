@@ -147,14 +147,14 @@ namespace DragonPop
             // dev keys.
             bool report = Build.IsReleaseCandidate;
 
-            var localyticsKey2 = "YOUR_LOCALYTICS_RELEASE_KEY"; // release
-            var localyticsDevKey2 = "YOUR_LOCALYTICS_DEV_KEY"; // dev
+            var localyticsKey = "YOUR_LOCALYTICS_RELEASE_KEY"; // release
+            var localyticsDevKey = "YOUR_LOCALYTICS_DEV_KEY"; // dev
 
-            var flurryKey2 = "YOUR_FLURRY_RELEASE_KEY";
-            var flurryDevKey2 = "YOUR_FLURRY_DEV_KEY";
+            var flurryKey = "YOUR_FLURRY_RELEASE_KEY";
+            var flurryDevKey = "YOUR_FLURRY_DEV_KEY";
 
-            settings.providers.Add(new LocalyticsAndroidProvider(report ? localyticsKey2 : localyticsDevKey2));
-            settings.providers.Add(new FlurryAndroidProvider(report ? flurryKey2 : flurryDevKey2));
+            settings.providers.Add(new LocalyticsAndroidProvider(report ? localyticsKey : localyticsDevKey));
+            settings.providers.Add(new FlurryAndroidProvider(report ? flurryKey : flurryDevKey));
         }
 
         private void SetupPurchases()

@@ -82,9 +82,9 @@ namespace Components
 
 				List<Type> types = new List<Type>();
 				system.GetComponentTypesProvided(ref types);
-				foreach (Type pair in types)
+				foreach (Type componentType in types)
 				{
-					AddComponentSystemTypeMapping(system, pair);
+					AddComponentSystemTypeMapping(system, componentType);
 				}
 
 				m_component_systems[type] = system;
