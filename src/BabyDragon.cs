@@ -15,7 +15,7 @@ public class BabyDragon : Character {
   private string      loseState = "lose";
   private string      fidgetParameter = "fidget";
 
-  private Vector2     fidgetDelay = new Vector3(2.0f, 4.0f);
+  private Vector2     fidgetDelay = new Vector2(2.0f, 4.0f);
 
   private IRoutine    idleRoutine;
   private IRoutine    hatchRoutine;

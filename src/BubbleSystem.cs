@@ -614,7 +614,7 @@ namespace DragonPop
 
 		public override void GetRequiredPhases(ref List<Phase> phases)
 		{
-			phases.Add(new Phase(1000, 0));
+			phases.Add(new Phase((int)Phases.FixedUpdate, (int)Priority.Low));
 		}
 
 		public override void GetComponentTypesProvided(ref List<Type> types)
@@ -803,7 +803,7 @@ namespace DragonPop
 		{
 			switch (phase)
 			{
-				case 1000:
+				case (int)Phases.FixedUpdate:
 					FixedBubblePhase();
 					break;
 			}

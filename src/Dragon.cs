@@ -14,7 +14,7 @@ public class Dragon : Character {
   private string      idleState = "idle";
   private string      fidgetParameter   = "fidget";
 
-  private Vector2     fidgetDelay = new Vector3(2.0f, 4.0f);
+  private Vector2     fidgetDelay = new Vector2(2.0f, 4.0f);
 
   private IRoutine    idleRoutine;
 

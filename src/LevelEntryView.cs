@@ -38,7 +38,7 @@ namespace DragonPop {
 
 				if (starsWidget != null) {
 					StarsWidget.Settings starsSettings = new StarsWidget.Settings();
-					starsSettings.stars = Defaults.stars;;
+					starsSettings.stars = Defaults.stars;
 					starsWidget.Refresh(starsSettings);
 				}
 			}

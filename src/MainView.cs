@@ -92,7 +92,7 @@ namespace DragonPop {
 			// Play always opens the first habitat listed.
 			mapSettings.habitatName = habitatNames[0];
 
-			TransitionToMetaScene(mapMetaScene, (object)mapSettings);
+			TransitionToMetaScene(mapMetaScene, mapSettings);
 		}
 	}
 }

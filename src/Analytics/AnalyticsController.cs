@@ -71,7 +71,7 @@ namespace DragonPop.Analytics
         private int Quantize(int value, int bucketSize)
         {
             int remainder = value % bucketSize;
-            float half = Mathf.Round((float)remainder / (float)bucketSize);
+            float half = Mathf.Round((float)remainder / bucketSize);
             int quantized = value - remainder + (half > 0 ? bucketSize : 0);
             return quantized;
         }
