@@ -58,12 +58,10 @@ namespace DragonPop
             Quit                // quit without conceding
         }
 
-        /// <summary>
-        /// shotsRemaining drives the rules; visualShotsRemaining only feeds the display and can
-        /// keep counting down after a win.
-        /// </summary>
         LevelController.LevelState levelState;
         int totalShots;
+        // shotsRemaining drives the rules; visualShotsRemaining only feeds the display and can
+        // keep counting down after a win.
         int shotsRemaining;
         int visualShotsRemaining;
         LevelState state;

@@ -31,11 +31,11 @@ public class GeneralHandler : IInputHandler
         }
 
         bool handled = false;
+        // Other input states are left unhandled, so Handle returns false for them.
         switch (inputEvent.state)
         {
             case InputState.Press:
             case InputState.Hold:
-            // Other input states are left unhandled, so Handle returns false for them.
             case InputState.Release:
             {
                 messages.SendMessage(new TouchedScreenMessage(inputEvent));

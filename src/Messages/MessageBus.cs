@@ -34,9 +34,9 @@ namespace Messages
                 return;
             }
 
-            // A copy, so handlers may add, remove and send while this message is delivered.
             var type = message.GetType();
             var arguments = new object[] { message };
+            // A copy, so handlers may add, remove and send while this message is delivered.
             foreach (var receiver in receivers.ToArray())
             {
                 foreach (var method in GetHandlers(receiver.GetType()))
