@@ -36,8 +36,8 @@ public class Dragon : Character {
     while (true) {
       yield return new WaitForTime(UnityEngine.Random.Range(fidgetDelay.x, fidgetDelay.y));
 
-      // Picks fidget 1 to 3 for the default of 4, since the integer max is excluded.
-      var fidget = UnityEngine.Random.Range(1, numFidgets);
+      // Fidgets are numbered 1 to numFidgets; the integer Range excludes its max.
+      var fidget = UnityEngine.Random.Range(1, numFidgets + 1);
       SetInteger(fidgetParameter, fidget);
       yield return Actions.WaitForStateExit(gameObject, idleState);
       SetInteger(fidgetParameter, 0);
